@@ -1,0 +1,36 @@
+using System.Text;
+using System.Net;
+using Newtonsoft.Json;
+using G.HttpServer.Model;
+using G.DeskCommon.Printer.Protocol;
+using G.DeskCommon.Printer.Driver;
+using G.DeskCommon.Printer;
+using G.DeskCommon.CardReader.Protocol;
+using G.DeskCommon.CardReader;
+using G.DeskCommon.Model;
+using G.DeskCommon;
+
+namespace G.HttpServer.Controller
+{
+    public class ApiController
+    {
+
+        public static ApiController Current = new ApiController();
+
+        public void ResponseReturn(HttpListenerContext ctx, byte[] jsonResponse)
+        {
+            ctx.Response.Headers.Add("Content-type", "application/json");
+            ctx.Response.Headers.Add("Access-Control-Allow-Origin", "*");
+            ctx.Response.ContentLength64 = jsonResponse.Length;
+            ctx.Response.OutputStream.Write(jsonResponse, 0, jsonResponse.Length);
+            ctx.Response.Close();
+        }
+
+        public void ResponseReturnError(HttpListenerContext ctx, int retCode)
+        {
+            ErrorModel errorModel = new ErrorModel { retCode = retCode };
+            byte[] errorResponse = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(errorModel));
+            ResponseReturn(ctx, errorResponse);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace G.HttpServer.Model
+{
+    public class CardReaderFindInfoModel
+    {
+        public string protocol { get; set; }
+    }
+}

@@ -1,0 +1,5 @@
+namespace G.HttpServer.Model {
+    public class ErrorModel {
+        public int retCode { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace G.HttpServer.Model
+{
+    public class RetCodeModel
+    {
+        public int retCode { get; set; }
+    }
+}
