@@ -77,7 +77,8 @@ namespace G.HttpServer.Ads
             // "debug". Otherwise it is hidden.
             if (System.Configuration.ConfigurationManager.AppSettings["mode"] == null) return;
             if (System.Configuration.ConfigurationManager.AppSettings["mode"].ToString().IndexOf("debug") > -1) return;
-            this.Hide();
+            // Show makes the window visible after Load, so the hide waits until Show is done.
+            this.BeginInvoke(new MethodInvoker(this.Hide));
         }
 
         private void AdsForm_FormClosing(object sender, FormClosingEventArgs e)
@@ -120,6 +121,8 @@ namespace G.HttpServer.Ads
                     return false;
                 }
 
+                // Cleared before the message goes, as the reply may come before SendProcessMessage returns.
+                code_identity = false;
                 try
                 {
                     if (!browser.SendProcessMessage(CefProcessId.Renderer, msg))
@@ -136,7 +139,6 @@ namespace G.HttpServer.Ads
                     this.Restart();
                     return false;
                 }
-                code_identity = false;
                 // Polls every 10 ms for about 6 seconds (6000 / 10 = 600 checks). A reply counts
                 // only when the handler has flagged one and its id equals this request's id; a
                 // reply with any other id is ignored until time runs out.

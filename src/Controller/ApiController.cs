@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Text;
+using System.Threading;
 using System.Net;
 using Newtonsoft.Json;
 using G.HttpServer.Model;
@@ -31,6 +34,35 @@ namespace G.HttpServer.Controller
             ErrorModel errorModel = new ErrorModel { retCode = retCode };
             byte[] errorResponse = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(errorModel));
             ResponseReturn(ctx, errorResponse);
+        }
+
+        /// <summary>
+        /// Runs operation holding the lock object of key in sync, waiting for it at most
+        /// PrintTimeOut; ReadOrWriteFaild when it stays taken.
+        /// </summary>
+        protected int RunLocked(Dictionary<string, object> sync, string key, Func<int> operation)
+        {
+            object lockObject;
+            lock (sync)
+            {
+                if (!sync.TryGetValue(key, out lockObject))
+                {
+                    lockObject = new object();
+                    sync.Add(key, lockObject);
+                }
+            }
+            if (!Monitor.TryEnter(lockObject, CommonClass.PrintTimeOut))
+            {
+                return PrinterStatusCode.ReadOrWriteFaild;
+            }
+            try
+            {
+                return operation();
+            }
+            finally
+            {
+                Monitor.Exit(lockObject);
+            }
         }
     }
 }

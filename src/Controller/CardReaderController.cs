@@ -101,6 +101,10 @@ namespace G.HttpServer.Controller
 
                
             }
+            else
+            {
+                ResponseReturnError(ctx, ApiStatusCode.ArgmentsError);
+            }
 
         }
 

@@ -1,6 +1,7 @@
 using G.DeskCommon;
 using G.DeskCommon.Printer;
 using G.DeskCommon.Printer.Protocol;
+using G.DeskCommon.Model;
 
 namespace G.HttpServer.Model {
   public class WifiPrinterModel {

@@ -1,0 +1,9 @@
+namespace G.DeskCommon.Printer
+{
+    /// <summary>
+    /// Printers on serial ports.
+    /// </summary>
+    public class CommPrinterOperation : CommOperation
+    {
+    }
+}
