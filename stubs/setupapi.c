@@ -1,6 +1,5 @@
-/* Stand-in for setupapi.dll, Windows device setup, with the calls that SetupApi makes. The device
-   interfaces of USB printers are the files of the folder usb in $POS_DEVICES; an interface's path
-   is its file's path. */
+/* Stand-in for setupapi.dll, Windows device setup, with the calls that SetupApi makes. The USB
+   printers' device interfaces are the files of $POS_DEVICES/usb; a path is the file's path. */
 #include "devices.h"
 
 typedef struct {

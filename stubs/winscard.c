@@ -1,7 +1,6 @@
-/* Stand-in for winscard.dll, PC/SC, with the calls that PCSCCardReaderOperation makes. The readers
-   are the files of the folder readers in $POS_DEVICES; a file holds the UID, in hex, of the card on
-   that reader, and is empty when no card is on it. A card answers GET UID (FF CA 00 00 00) with its
-   UID and 90 00, anything else with 6A 81. */
+/* Stand-in for winscard.dll (PC/SC), with the calls that PCSCCardReaderOperation makes. Readers are
+   the files of $POS_DEVICES/readers, each holding the hex UID of the card on it (empty: no card).
+   A card answers GET UID (FF CA 00 00 00) with its UID and 90 00, anything else with 6A 81. */
 #include "devices.h"
 
 #define SCARD_E_INSUFFICIENT_BUFFER 0x80100008
@@ -22,7 +21,7 @@ int32_t SCardEstablishContext(uint32_t scope, void *reserved1, void *reserved2, 
 
 int32_t SCardReleaseContext(uintptr_t context) { return 0; }
 
-/* The names, each ended by a NUL, and one more NUL; only the size when readers is NULL. */
+/* Each name ended by a NUL, then one more NUL; only the size when readers is NULL. */
 int32_t SCardListReadersA(uintptr_t context, const char *groups, char *readers, uint32_t *size)
 {
     char names[64][256];

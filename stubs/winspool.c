@@ -1,6 +1,5 @@
-/* Stand-in for winspool.drv, the Windows print spooler, with the calls that WinSpool makes.
-   The installed printers are the files of the folder printers in $POS_DEVICES; the bytes of a
-   printer's jobs are appended to its file. */
+/* Stand-in for winspool.drv, the Windows print spooler, with the calls that WinSpool makes. The
+   installed printers are the files of $POS_DEVICES/printers; each job's bytes go to the end of one. */
 #include "devices.h"
 
 typedef struct {

@@ -1,4 +1,3 @@
-using G.HttpServer;
 using G.HttpServer.Ads;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -7,12 +6,12 @@ using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace G.HttpServer.Tests
 {
@@ -52,7 +51,8 @@ namespace G.HttpServer.Tests
             Assert.True(condition());
         }
 
-        public static HttpWebResponse Request(string method, string path, string type = null, object info = null, string body = null)
+        /// <summary>info is sent as it is when a string, else as JSON.</summary>
+        public static JObject Call(string method, string path, string type = null, object info = null, string body = "")
         {
             var request = (HttpWebRequest)WebRequest.Create("http://localhost:" + Port + path);
             request.Method = method;
@@ -60,16 +60,10 @@ namespace G.HttpServer.Tests
             if (info != null) request.Headers["info"] = info as string ?? JsonConvert.SerializeObject(info);
             if (method == "POST")
             {
-                var bytes = Encoding.UTF8.GetBytes(body ?? "");
-                request.ContentLength = bytes.Length;
+                var bytes = Encoding.UTF8.GetBytes(body);
                 using (var stream = request.GetRequestStream()) stream.Write(bytes, 0, bytes.Length);
             }
-            return (HttpWebResponse)request.GetResponse();
-        }
-
-        public static JObject Call(string method, string path, string type = null, object info = null, string body = null)
-        {
-            using (var response = Request(method, path, type, info, body))
+            using (var response = request.GetResponse())
             using (var reader = new StreamReader(response.GetResponseStream()))
                 return JObject.Parse(reader.ReadToEnd());
         }
@@ -87,6 +81,95 @@ namespace G.HttpServer.Tests
             string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
             return output;
+        }
+    }
+
+    /// <summary>The serial cable of the stand-ins: the program opens Port, the test is the device.</summary>
+    sealed class SerialCable : IDisposable
+    {
+        private static int _next = 40;
+        public string Port = "/dev/ttyUSB" + Interlocked.Increment(ref _next);
+        private Process _socat;
+        private FileStream _device;
+        private volatile string _frame;
+
+        public SerialCable()
+        {
+            string far = Path.GetTempPath() + "device-" + Path.GetFileName(Port);
+            File.Delete(Port);
+            _socat = Process.Start("socat", "pty,link=" + Port + ",rawer pty,link=" + far + ",rawer");
+            Agent.Wait(() => File.Exists(Port) && File.Exists(far));
+            _device = new FileStream(far, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
+        }
+
+        /// <summary>The next count bytes that the device gets.</summary>
+        public string Read(int count)
+        {
+            var bytes = new byte[count];
+            var read = Task.Run(() =>
+            {
+                for (int done = 0; done < count; ) done += _device.Read(bytes, done, count - done);
+            });
+            Assert.True(read.Wait(5000));
+            return Encoding.UTF8.GetString(bytes);
+        }
+
+        /// <summary>From now on the device sends frame over and over, as a scale does.</summary>
+        public void Send(string frame)
+        {
+            if (_frame == null)
+            {
+                new Thread(() =>
+                {
+                    for (string sent; (sent = _frame) != null; Thread.Sleep(20)) _device.Write(Encoding.ASCII.GetBytes(sent), 0, sent.Length);
+                }) { IsBackground = true }.Start();
+            }
+            _frame = frame;
+            Thread.Sleep(100);
+        }
+
+        public void Dispose()
+        {
+            _frame = null;
+            Agent.Run("kill", _socat.Id.ToString());
+            _socat.WaitForExit();
+        }
+    }
+
+    /// <summary>A printer on a loopback TCP port: a wifi printer, or a bluetooth one's stream.</summary>
+    sealed class TcpPrinter : IDisposable
+    {
+        private TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+
+        public TcpPrinter()
+        {
+            _listener.Start();
+        }
+
+        public int Port
+        {
+            get { return ((IPEndPoint)_listener.LocalEndpoint).Port; }
+        }
+
+        /// <summary>What the next connection that sends anything sends.</summary>
+        public Task<string> Receive()
+        {
+            return Task.Run(() =>
+            {
+                while (true)
+                {
+                    using (var client = _listener.AcceptTcpClient())
+                    {
+                        string text = new StreamReader(client.GetStream()).ReadToEnd();
+                        if (text.Length > 0) return text;
+                    }
+                }
+            });
+        }
+
+        public void Dispose()
+        {
+            _listener.Stop();
         }
     }
 }

@@ -1,7 +1,6 @@
 using G.DeskCore.CEF.EventArgs;
 using Newtonsoft.Json.Linq;
 using System;
-using System.Windows.Forms;
 using Xilium.CefGlue;
 
 namespace G.HttpServer.Ads
@@ -17,11 +16,9 @@ namespace G.HttpServer.Ads
 
         public CefBrowser CefBrowser { get; private set; }
 
-        internal void Create(Control host, string startUrl)
+        internal void Create(string startUrl)
         {
-            var windowInfo = CefWindowInfo.Create();
-            windowInfo.SetAsChild(host.Handle, new CefRectangle(0, 0, host.Width, host.Height));
-            CefBrowserHost.CreateBrowser(windowInfo, new Client(this), new CefBrowserSettings(), startUrl);
+            CefBrowserHost.CreateBrowser(new Client(this), startUrl);
         }
 
         public void Close()

@@ -15,7 +15,7 @@ namespace G.HttpServer.Ads
         protected override void OnHandleCreated(EventArgs e)
         {
             base.OnHandleCreated(e);
-            WebBrowser.Create(this, StartUrl);
+            WebBrowser.Create(StartUrl);
         }
     }
 }

@@ -26,16 +26,10 @@ namespace G.HttpServer.Controller
 
         public void PostFind(HttpListenerContext ctx)
         {
-            if (ctx.Request.Headers["type"] == null)
-            {
-                ResponseReturnError(ctx, ApiStatusCode.ArgmentsError);
-                return;
-            }
             var type = ctx.Request.Headers["type"];
-            var infoString = ctx.Request.Headers["info"];
             // The find info gives the deviceType and instructionSet that the found printers carry;
             // for wifi it also names the ip and port to probe.
-            var find = infoString == null ? new WifiFindInfo() : JsonConvert.DeserializeObject<WifiFindInfo>(infoString);
+            var find = JsonConvert.DeserializeObject<WifiFindInfo>(ctx.Request.Headers["info"] ?? "{}");
             object findModel;
             string[] names;
             if (type == PrinterType.Usb)
@@ -58,16 +52,12 @@ namespace G.HttpServer.Controller
             }
             else if (type == PrinterType.Wifi)
             {
-                var found = new List<WifiPrinterModel>();
-                if (WifiPrinterOperation.Check(find.ip, find.port) == PrinterStatusCode.Success)
+                bool answers = WifiPrinterOperation.Check(find.ip, find.port) == PrinterStatusCode.Success;
+                findModel = new WifiPrinterFindModel { data = answers ? new[] { new WifiPrinterModel
                 {
-                    found.Add(new WifiPrinterModel
-                    {
-                        address = find.ip,
-                        deviceInfo = new WifiDeviceInfo { address = find.ip, port = find.port, extDeviceType = find.deviceType, instructionSet = find.instructionSet }
-                    });
-                }
-                findModel = new WifiPrinterFindModel { data = found.ToArray() };
+                    address = find.ip,
+                    deviceInfo = new WifiDeviceInfo { address = find.ip, port = find.port, extDeviceType = find.deviceType, instructionSet = find.instructionSet }
+                } } : new WifiPrinterModel[0] };
             }
             else if (type == PrinterType.Comm)
             {

@@ -6,6 +6,7 @@ using G.HttpServer.Model;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Text;
 
@@ -29,17 +30,13 @@ namespace G.HttpServer.Controller
                 ResponseReturnError(ctx, ApiStatusCode.ArgmentsError);
                 return;
             }
-            var devices = new List<CommScaleModel>();
             string[] addresses;
             CommScaleOperation.FindDevices(out addresses);
-            foreach (var address in addresses)
+            var devices = addresses.Select(address => new CommScaleModel
             {
-                devices.Add(new CommScaleModel
-                {
-                    address = address,
-                    deviceInfo = new CommScaleDeviceInfo { address = address, boudRate = 9600 }
-                });
-            }
+                address = address,
+                deviceInfo = new CommScaleDeviceInfo { address = address, boudRate = 9600 }
+            });
             var findModel = new CommScaleFindModel { retCode = ApiStatusCode.Success, data = devices.ToArray() };
             ResponseReturn(ctx, Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(findModel)));
         }

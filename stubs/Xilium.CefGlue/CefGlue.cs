@@ -14,19 +14,6 @@ namespace Xilium.CefGlue
 {
     public enum CefProcessId { Browser, Renderer }
 
-    public struct CefRectangle
-    {
-        public CefRectangle(int x, int y, int width, int height) { }
-    }
-
-    public class CefWindowInfo
-    {
-        public static CefWindowInfo Create() { return new CefWindowInfo(); }
-        public void SetAsChild(IntPtr parentHandle, CefRectangle rect) { }
-    }
-
-    public class CefBrowserSettings { }
-
     public class CefListValue
     {
         private List<string> _values = new List<string>();
@@ -73,7 +60,7 @@ namespace Xilium.CefGlue
         internal CefBrowserHost(CefBrowser browser) { _browser = browser; }
 
         /// <summary>Creates the browser; the client's life span handler hears of it on another thread.</summary>
-        public static void CreateBrowser(CefWindowInfo windowInfo, CefClient client, CefBrowserSettings settings, string url)
+        public static void CreateBrowser(CefClient client, string url)
         {
             var browser = new CefBrowser(client);
             Task.Run(() => client.GetLifeSpanHandler()?.OnAfterCreated(browser));

@@ -13,12 +13,6 @@ namespace G.DeskCommon.CardReader
     /// </summary>
     public static class PCSCCardReaderOperation
     {
-        private const int SCARD_SCOPE_USER = 0;
-        private const int SCARD_SHARE_SHARED = 2;
-        private const int SCARD_PROTOCOL_T0 = 1;
-        private const int SCARD_PROTOCOL_T1 = 2;
-        private const int SCARD_LEAVE_CARD = 0;
-
         /// <summary>GET UID of a contactless card.</summary>
         private static byte[] GetUid = { 0xFF, 0xCA, 0x00, 0x00, 0x00 };
 
@@ -51,7 +45,7 @@ namespace G.DeskCommon.CardReader
         public static void FindDevices(ref List<string> paths, string protocol)
         {
             IntPtr context;
-            if (SCardEstablishContext(SCARD_SCOPE_USER, IntPtr.Zero, IntPtr.Zero, out context) != 0)
+            if (SCardEstablishContext(0, IntPtr.Zero, IntPtr.Zero, out context) != 0)
             {
                 return;
             }
@@ -77,12 +71,13 @@ namespace G.DeskCommon.CardReader
             }
             IntPtr context, card;
             int activeProtocol;
-            if (SCardEstablishContext(SCARD_SCOPE_USER, IntPtr.Zero, IntPtr.Zero, out context) != 0)
+            if (SCardEstablishContext(0, IntPtr.Zero, IntPtr.Zero, out context) != 0)
             {
                 return CardReaderStatusCode.ConnectFaild;
             }
             int ret = CardReaderStatusCode.ConnectFaild;
-            if (SCardConnect(context, path, SCARD_SHARE_SHARED, SCARD_PROTOCOL_T0 | SCARD_PROTOCOL_T1, out card, out activeProtocol) == 0)
+            // Shared, by T=0 or T=1; the card stays as it is after.
+            if (SCardConnect(context, path, 2, 3, out card, out activeProtocol) == 0)
             {
                 var sendPci = new SCARD_IO_REQUEST { dwProtocol = activeProtocol, cbPciLength = 8 };
                 var answer = new byte[258];
@@ -95,7 +90,7 @@ namespace G.DeskCommon.CardReader
                     uid = CommonClass.BytesToHex(answer.Take(length - 2).ToArray());
                     ret = CardReaderStatusCode.Success;
                 }
-                SCardDisconnect(card, SCARD_LEAVE_CARD);
+                SCardDisconnect(card, 0);
             }
             SCardReleaseContext(context);
             return ret;

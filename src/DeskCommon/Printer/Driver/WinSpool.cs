@@ -8,9 +8,6 @@ namespace G.DeskCommon.Printer.Driver
     /// </summary>
     public static class WinSpool
     {
-        private const int PRINTER_ENUM_LOCAL = 0x2;
-        private const int PRINTER_ENUM_CONNECTIONS = 0x4;
-
         [StructLayout(LayoutKind.Sequential)]
         private struct PRINTER_INFO_4
         {
@@ -54,7 +51,7 @@ namespace G.DeskCommon.Printer.Driver
         /// <summary>The names of the installed printers.</summary>
         public static string[] GetPrinterNames()
         {
-            int flags = PRINTER_ENUM_LOCAL | PRINTER_ENUM_CONNECTIONS, needed, returned;
+            int flags = 0x6, needed, returned; // PRINTER_ENUM_LOCAL | PRINTER_ENUM_CONNECTIONS
             EnumPrinters(flags, null, 4, IntPtr.Zero, 0, out needed, out returned);
             IntPtr buffer = Marshal.AllocHGlobal(needed);
             try
