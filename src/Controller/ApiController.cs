@@ -36,6 +36,19 @@ namespace G.HttpServer.Controller
             ResponseReturn(ctx, errorResponse);
         }
 
+        /// <summary>Answers ArgmentsError when the type or info header or the body is missing.</summary>
+        protected bool HasArguments(HttpListenerContext ctx)
+        {
+            if (ctx.Request.Headers["type"] == null
+                || ctx.Request.Headers["info"] == null
+                || !ctx.Request.HasEntityBody)
+            {
+                ResponseReturnError(ctx, ApiStatusCode.ArgmentsError);
+                return false;
+            }
+            return true;
+        }
+
         /// <summary>
         /// Runs operation holding the lock object of key in sync, waiting for it at most
         /// PrintTimeOut; ReadOrWriteFaild when it stays taken.

@@ -121,19 +121,6 @@ namespace G.HttpServer.Controller
             }
         }
 
-        /// <summary>Answers ArgmentsError when the type or info header or the body is missing.</summary>
-        private bool HasArguments(HttpListenerContext ctx)
-        {
-            if (ctx.Request.Headers["type"] == null
-                || ctx.Request.Headers["info"] == null
-                || !ctx.Request.HasEntityBody)
-            {
-                ResponseReturnError(ctx, ApiStatusCode.ArgmentsError);
-                return false;
-            }
-            return true;
-        }
-
         private string ReadBody(HttpListenerContext ctx)
         {
             using (var reader = new System.IO.StreamReader(ctx.Request.InputStream, ctx.Request.ContentEncoding))

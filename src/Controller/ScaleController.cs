@@ -57,14 +57,10 @@ namespace G.HttpServer.Controller
 
         public void PostCheck(HttpListenerContext ctx)
         {
-            if (ctx.Request.Headers["type"] == null
-                || ctx.Request.Headers["info"] == null
-                || !ctx.Request.HasEntityBody)
+            if (HasArguments(ctx))
             {
-                ResponseReturnError(ctx, ApiStatusCode.ArgmentsError);
-                return;
+                ResponseReturnError(ctx, Execute(ctx, info => CommScaleOperation.Check(info.address, info.boudRate)));
             }
-            ResponseReturnError(ctx, Execute(ctx, info => CommScaleOperation.Check(info.address, info.boudRate)));
         }
 
         /// <summary>
