@@ -167,7 +167,7 @@ namespace G.HttpServer.Ads
                         else
                         {
                             // Reached when a reply with a matching id left both contents empty,
-                            // e.g. an error that came without printCode.
+                            // e.g. an empty printCode and no err.
                             content = "生成HTML2CODE的未知代码异常！！！";
                             return false;
                         }
@@ -188,20 +188,18 @@ namespace G.HttpServer.Ads
             {
                 code_content = string.Empty;
                 err_content = string.Empty;
-                // If there is no "err", printCode and id are stored. If "err" is present, it is
-                // stored only when printCode is also present. Otherwise both contents stay empty.
+                // If there is no "err", printCode and id are stored; otherwise err and id are.
                 if (e.Args.GetValue("err") == null)
                 {
                     code_content = e.Args.GetValue("printCode").ToString();
                     id_content = e.Args.GetValue("id").ToString();
                 }
-                else if (e.Args.GetValue("printCode") != null)
+                else
                 {
                     err_content = e.Args.GetValue("err").ToString();
                     id_content = e.Args.GetValue("id").ToString();
                 }
-                // Set for every setGeneratedPrintCode message, even when neither branch above
-                // stored anything.
+                // Set for every setGeneratedPrintCode message.
                 code_identity = true;
             }
         }

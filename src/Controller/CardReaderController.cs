@@ -5,6 +5,7 @@ using G.DeskCommon.Model;
 using G.HttpServer.Model;
 using Newtonsoft.Json;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net;
 using System.Text;
@@ -15,13 +16,13 @@ namespace G.HttpServer.Controller
     public class CardReaderController : ApiController
     {
         public static CardReaderController Current = new CardReaderController();
-        private static Dictionary<string, object> _sync = new Dictionary<string, object>();
+        private static ConcurrentDictionary<string, object> _sync = new ConcurrentDictionary<string, object>();
 
         private void InsertNewLockObject(string key)
         {
             if (!_sync.ContainsKey(key))
             {
-                _sync.Add(key, new object());
+                _sync.TryAdd(key, new object());
             }
         }
 

@@ -4,6 +4,7 @@ using G.DeskCommon.Printer;
 using G.HttpServer.Model;
 using Newtonsoft.Json;
 using System.Net;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -30,7 +31,7 @@ namespace G.HttpServer.Controller
         /// One lock object per port address, so requests to the same display are serialised while
         /// different ports can run at once. Entries are added and never removed.
         /// </summary>
-        private static Dictionary<string, object> _sync = new Dictionary<string, object>();
+        private static ConcurrentDictionary<string, object> _sync = new ConcurrentDictionary<string, object>();
 
         #endregion
 
@@ -50,11 +51,10 @@ namespace G.HttpServer.Controller
         /// </summary>
         private void InsertNewLockObject(string key)
         {
-            // Check-then-add on a plain Dictionary with no lock around it; a second Add of the
-            // same key would throw.
+            // TryAdd keeps the first lock object when two requests add the same key at once.
             if (!_sync.ContainsKey(key))
             {
-                _sync.Add(key, new object());
+                _sync.TryAdd(key, new object());
             }
         }
 

@@ -2,7 +2,7 @@
 // is served and no Chromium runs here. It holds only the members that AdsForm and AdsBrowser call.
 // Its renderer stands in for the print-code page: it answers "AdsPrinter" [html, param, id] with
 // "setGeneratedPrintCode", whose argument 0 is the JSON {printCode: the hex of the UTF-8 bytes of
-// the HTML's text, id}, or {err, printCode: "", id} when the HTML has no text.
+// the HTML's text, id}, or {err, id} when the HTML has no text.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -95,7 +95,7 @@ namespace Xilium.CefGlue
             string id = args.GetString(2);
             var reply = CefProcessMessage.Create("setGeneratedPrintCode");
             reply.Arguments.SetString(0, text.Length == 0
-                ? "{\"err\":\"the HTML has no text\",\"printCode\":\"\",\"id\":\"" + id + "\"}"
+                ? "{\"err\":\"the HTML has no text\",\"id\":\"" + id + "\"}"
                 : "{\"printCode\":\"" + BitConverter.ToString(Encoding.UTF8.GetBytes(text)).Replace("-", "") + "\",\"id\":\"" + id + "\"}");
             return reply;
         }
