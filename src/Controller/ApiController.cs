@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Text;
 using System.Threading;
 using System.Net;
@@ -53,17 +53,9 @@ namespace G.HttpServer.Controller
         /// Runs operation holding the lock object of key in sync, waiting for it at most
         /// PrintTimeOut; ReadOrWriteFaild when it stays taken.
         /// </summary>
-        protected int RunLocked(Dictionary<string, object> sync, string key, Func<int> operation)
+        protected int RunLocked(ConcurrentDictionary<string, object> sync, string key, Func<int> operation)
         {
-            object lockObject;
-            lock (sync)
-            {
-                if (!sync.TryGetValue(key, out lockObject))
-                {
-                    lockObject = new object();
-                    sync.Add(key, lockObject);
-                }
-            }
+            object lockObject = sync.GetOrAdd(key, k => new object());
             if (!Monitor.TryEnter(lockObject, CommonClass.PrintTimeOut))
             {
                 return PrinterStatusCode.ReadOrWriteFaild;

@@ -6,7 +6,7 @@ using G.HttpServer.Ads;
 using G.HttpServer.Model;
 using Newtonsoft.Json;
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -22,7 +22,7 @@ namespace G.HttpServer.Controller
         internal static PrinterController Current = new PrinterController();
 
         /// <summary>One lock object per printer, as DisplayController keeps per port.</summary>
-        private static Dictionary<string, object> _sync = new Dictionary<string, object>();
+        private static ConcurrentDictionary<string, object> _sync = new ConcurrentDictionary<string, object>();
 
         public void PostFind(HttpListenerContext ctx)
         {

@@ -5,7 +5,7 @@ using G.DeskCommon.Scale;
 using G.HttpServer.Model;
 using Newtonsoft.Json;
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -21,11 +21,11 @@ namespace G.HttpServer.Controller
         internal static ScaleController Current = new ScaleController();
 
         /// <summary>One lock object per port address.</summary>
-        private static Dictionary<string, object> _sync = new Dictionary<string, object>();
+        private static ConcurrentDictionary<string, object> _sync = new ConcurrentDictionary<string, object>();
 
         public void PostFind(HttpListenerContext ctx)
         {
-            if (ctx.Request.Headers["type"] == null || ctx.Request.Headers["type"] != "comm")
+            if (ctx.Request.Headers["type"] != "comm")
             {
                 ResponseReturnError(ctx, ApiStatusCode.ArgmentsError);
                 return;
