@@ -1,4 +1,5 @@
 using G.DeskCommon;
+using G.DeskCommon.Model;
 using G.HttpServer.Model;
 using Newtonsoft.Json;
 using System.Net;
@@ -21,7 +22,7 @@ namespace G.HttpServer.Controller
             }
             var aboutModel = new AboutModel 
             { 
-                retCode=0, 
+                retCode=ApiStatusCode.Success, 
                 version = "2.0",
                 ads_id=mac,
                 name = "MPJADS",

@@ -62,7 +62,7 @@ namespace G.HttpServer.Controller
                     });
                 }
 
-                PCSCCardReaderFindModel resultModel = new PCSCCardReaderFindModel { retCode = 0, data = ccidPaths.ToArray() };
+                PCSCCardReaderFindModel resultModel = new PCSCCardReaderFindModel { retCode = ApiStatusCode.Success, data = ccidPaths.ToArray() };
 
                 byte[] jsonResponse = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(resultModel));
                 ResponseReturn(ctx, jsonResponse);
