@@ -42,7 +42,6 @@ namespace G.HttpServer.Ads
         /// </summary>
         private void LoadBrowser(string startUrl)
         {
-            cefWebBrowser = null;
             cefWebBrowser = new AdsBrowserCtl();
             this.cefWebBrowser.Dock = DockStyle.Fill;
             //3、加载ads内容
@@ -104,11 +103,10 @@ namespace G.HttpServer.Ads
         {
             lock (sync_obj)
             {
-                var currenttime = DateTime.Now;
                 // The id is seeded from the clock's ticks, cast to int, and sent as argument 2.
                 // The renderer echoes it back under "id" so the reply can be matched to this
                 // request.
-                int id = new Random((int)currenttime.Ticks).Next();
+                int id = new Random((int)DateTime.Now.Ticks).Next();
                 var msg = CefProcessMessage.Create("AdsPrinter");
                 msg.Arguments.SetString(0, html);
                 msg.Arguments.SetString(1, param);
@@ -133,8 +131,7 @@ namespace G.HttpServer.Ads
                 }
                 catch
                 {
-                    var code = PrinterStatusCode.GeneratePosCodePageCrashed;
-                    content = code.ToString();
+                    content = PrinterStatusCode.GeneratePosCodePageCrashed.ToString();
                     Logger.Current.Debug("521错误后 Reload------");
                     this.Restart();
                     return false;
